@@ -1,7 +1,6 @@
 /*
- * The host's part of the example: installs the plugins as BepInEx would find them (Butcher
- * always, Minions with --minions), creates MenuPlugin as BepInEx does, lets the game load its
- * prefabs, then rolls the drops of each creature named on the command line.
+ * The host's part of the example: starts the plugin as BepInEx and the game do, then rolls the
+ * drops of each creature named on the command line.
  */
 namespace DaldaNor.Example
 {

@@ -1,8 +1,6 @@
 /*
  * Stand-in for BepInEx, the plugin loader, which no package registry serves: only the members
- * called. The host fills Chainloader.PluginInfos and adds the plugin as a component; its
- * constructor takes its info from there, a logger that prints lines, and the config file
- * "<GUID>.cfg" in Paths.ConfigPath, which Config.Bind reads.
+ * called. A plugin takes its info from Chainloader.PluginInfos and its config from "<GUID>.cfg".
  */
 namespace BepInEx
 {
@@ -79,7 +77,9 @@ namespace BepInEx.Configuration
     {
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
 
-        /// <summary>Reads "[Section]" lines and "key = value" lines below them.</summary>
+        /// <summary>
+        /// Reads "[Section]" lines and "key = value" lines below them.
+        /// </summary>
         public ConfigFile(string path)
         {
             string section = "";

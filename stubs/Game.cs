@@ -1,8 +1,6 @@
 /*
- * Stand-in for the game's own classes, which no package registry serves: only the members the
- * plugin calls. ZNetScene's Awake builds the few vanilla prefabs the plugin and its tables name
- * (material donors, item bases, the carrot crop, stations, creatures), then tells Jotunn that
- * vanilla prefabs are available. CharacterDrop rolls its own drop list.
+ * Stand-in for the game's own classes, which no package registry serves: only the members called.
+ * ZNetScene's Awake builds the vanilla prefabs the plugin and its tables name, then tells Jotunn.
  */
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 /*
  * Stand-in for Jotunn, the modding library, which no package registry serves: only the members
- * called. Its managers keep what is added and find it again; GetPrefab finds added prefabs, then
- * the game's. OnVanillaPrefabsAvailable is raised when the game stand-in has built its prefabs.
+ * called. Its managers keep what is added and find it again.
  */
 namespace Jotunn
 {

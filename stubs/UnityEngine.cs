@@ -1,9 +1,6 @@
 /*
  * Stand-in for the Unity engine, which no package registry serves: only the members called.
- * Instantiate copies a hierarchy with its components, AddComponent runs Awake, transforms
- * compose position, rotation and scale, mesh bounds come from the vertices, a material has only
- * the properties its shader names, and an asset bundle is read from a plain-text listing of
- * blank textures and box models (see stubs/daldanor). Nothing is drawn.
+ * Nothing is drawn; asset bundles are plain-text listings (see stubs/daldanor).
  */
 namespace UnityEngine
 {
@@ -22,8 +19,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
         public static bool operator ==(Object a, Object b) => !a || !b ? !a == !b : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public override bool Equals(object o) => base.Equals(o);
-        public override int GetHashCode() => base.GetHashCode();
         internal virtual Object Clone() => (Object)MemberwiseClone();
 
         public static T Instantiate<T>(T original) where T : Object
@@ -185,7 +180,6 @@ namespace UnityEngine
         public Texture2D(int width, int height) { this.width = width; this.height = height; pixels = new Color[width * height]; }
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
-        /// <summary>Uploads the pixels to the GPU in the engine; there is none here.</summary>
         public void Apply() { }
     }
 
@@ -216,7 +210,6 @@ namespace UnityEngine
             return m;
         }
 
-        /// <summary>A unit box, each face in submesh (face index mod slots), its normals the faces'.</summary>
         internal static Mesh Box(string name, int slots)
         {
             var m = new Mesh { name = name };
@@ -292,30 +285,18 @@ namespace UnityEngine
 
     public struct Quaternion
     {
-        public float x, y, z, w;
-        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        private System.Numerics.Quaternion q;
 
-        /// <summary>Rotates about z, then x, then y, as the engine does.</summary>
-        public static Quaternion Euler(float x, float y, float z) => About(1, y) * About(0, x) * About(2, z);
+        public static Quaternion Euler(float x, float y, float z) =>
+            new Quaternion { q = System.Numerics.Quaternion.CreateFromYawPitchRoll(y * Deg, x * Deg, z * Deg) };
 
-        private static Quaternion About(int axis, float degrees)
+        private const float Deg = (float)(Math.PI / 180.0);
+        public static Quaternion Inverse(Quaternion r) => new Quaternion { q = System.Numerics.Quaternion.Inverse(r.q) };
+
+        public static Vector3 operator *(Quaternion r, Vector3 v)
         {
-            Vector3 v = Vector3.Axis(axis) * (float)Math.Sin(degrees * Math.PI / 360.0);
-            return new Quaternion(v.x, v.y, v.z, (float)Math.Cos(degrees * Math.PI / 360.0));
-        }
-
-        public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
-
-        public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
-            a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
-            a.w * b.y - a.x * b.z + a.y * b.w + a.z * b.x,
-            a.w * b.z + a.x * b.y - a.y * b.x + a.z * b.w,
-            a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
-
-        public static Vector3 operator *(Quaternion q, Vector3 v)
-        {
-            Quaternion r = q * new Quaternion(v.x, v.y, v.z, 0f) * Inverse(q);
-            return new Vector3(r.x, r.y, r.z);
+            System.Numerics.Vector3 p = System.Numerics.Vector3.Transform(new System.Numerics.Vector3(v.x, v.y, v.z), r.q);
+            return new Vector3(p.X, p.Y, p.Z);
         }
     }
 
@@ -349,7 +330,6 @@ namespace UnityEngine
         public static string ToHtmlStringRGB(Color c) =>
             string.Concat(new[] { c.r, c.g, c.b }.Select(f => ((int)Math.Round(Math.Max(0f, Math.Min(1f, f)) * 255f)).ToString("X2")));
 
-        /// <summary>Reads "#RRGGBB" only.</summary>
         public static bool TryParseHtmlString(string html, out Color color)
         {
             int v = 0;

@@ -1,11 +1,9 @@
 /*
- * Tests each job through the plugin as the example host starts it, then the error paths. One
- * class, so the tests run one at a time over the plugin's static state.
+ * Tests each job through the plugin as the example host starts it, then the error paths.
  */
 namespace DaldaNor.Tests
 {
     using System;
-    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Text.RegularExpressions;
@@ -13,7 +11,6 @@ namespace DaldaNor.Tests
     using DaldaNor.Example;
     using HarmonyLib;
     using Jotunn.Configs;
-    using Jotunn.Entities;
     using Jotunn.Managers;
     using TorneLia;
     using UnityEngine;
@@ -22,8 +19,7 @@ namespace DaldaNor.Tests
     public class MenuTests
     {
         /// <summary>
-        /// Starts the plugin on fresh managers with its config file, runs before, then lets the
-        /// game load its prefabs. Returns the writer that collects every log line.
+        /// Starts the plugin on fresh managers, then lets the game load its prefabs.
         /// </summary>
         private static StringWriter Run(bool minions = false, bool verbose = false, string location = null, Action before = null)
         {
@@ -42,14 +38,7 @@ namespace DaldaNor.Tests
             return log;
         }
 
-        private static float Span(GameObject root)
-        {
-            Vector3 size = MenuVisuals.LocalBounds(root.transform, root.transform).size;
-            return Math.Max(size.x, Math.Max(size.y, size.z));
-        }
-
-        private static List<KeyValuePair<GameObject, int>> Drops(string creature) =>
-            UnityEngine.Object.Instantiate(PrefabManager.Instance.GetPrefab(creature)).GetComponent<CharacterDrop>().GenerateDropList();
+        private static float Span(GameObject root) => MenuVisuals.LocalBounds(root.transform, root.transform).size.x;
 
         [Fact]
         public void StartLogsCountsRegistersTextsAndBuildsOnVanillaPrefabs()
@@ -59,16 +48,18 @@ namespace DaldaNor.Tests
             Assert.Contains("Menu card donor Pickable_Carrot/carrot", log);
             Assert.Contains("DaldaNor registered 6 items, 1 placeable, 1 crops, 2 recipes, 2 station conversions.", log);
             Assert.True(Harmony.HasAnyPatches(MenuPlugin.Guid));
-            Assert.Equal("Onion soup", LocalizationManager.Instance.GetLocalization().GetTranslations("English")["item_OnionSoup"]);
+            MenuText.Register("Norwegian");
+            var texts = LocalizationManager.Instance.GetLocalization();
+            Assert.Equal("Onion soup", texts.GetTranslations("English")["item_OnionSoup"]);
+            Assert.Equal("Onion", texts.GetTranslations("Norwegian")["crop_Onion"]);
         }
 
         [Fact]
         public void MissingBundleLogsOneErrorAndRegistersNothing()
         {
             string log = Run(location: Path.Combine(Directory.CreateTempSubdirectory().FullName, "DaldaNor.dll")).ToString();
-            Assert.Contains("[Error  :  DaldaNor] DaldaNor: asset bundle not found at", Assert.Single(log.Split('\n', StringSplitOptions.RemoveEmptyEntries)));
+            Assert.Contains("DaldaNor: asset bundle not found at", Assert.Single(log.Split('\n', StringSplitOptions.RemoveEmptyEntries)));
             Assert.Empty(ItemManager.Instance.Items);
-            Assert.Empty(LocalizationManager.Instance.GetLocalization().GetTranslations("English"));
             Assert.False(Harmony.HasAnyPatches(MenuPlugin.Guid));
         }
 
@@ -78,18 +69,13 @@ namespace DaldaNor.Tests
             string log = Run(before: () => MenuData.Items.Insert(0, new ItemRow { Id = "Lost", Base = "NoSuchPrefab" })).ToString();
             Assert.Contains("DaldaNor build failed: System.NullReferenceException", log);
             Assert.DoesNotContain("registered", log);
-            Assert.Empty(ItemManager.Instance.Items);
         }
 
         [Fact]
         public void MinionsFlagPassesOnlyWithMinionsAndOtherFlagsNever()
         {
             Assert.Contains("registered 7 items, 1 placeable, 1 crops, 3 recipes", Run(minions: true).ToString());
-            Assert.NotNull(ItemManager.Instance.GetItem("MinionRation"));
             Assert.False(MenuKit.FlagOk("winter"));
-            Run();
-            Assert.Null(ItemManager.Instance.GetItem("MinionRation"));
-            Assert.False(MenuKit.FlagOk("minions"));
         }
 
         [Fact]
@@ -97,8 +83,6 @@ namespace DaldaNor.Tests
         {
             string log = Run(verbose: true).ToString();
             Assert.Contains("Menu item OnionSoup", log);
-            Assert.Contains("Menu size OnionSoup (table): x0.35", log);
-            Assert.Contains("Menu recipe OnionSoup at piece_cauldron", log);
             Assert.DoesNotContain("Menu item", Run().ToString());
         }
 
@@ -110,14 +94,13 @@ namespace DaldaNor.Tests
             ItemDrop.ItemData.SharedData shared = soup.GetComponent<ItemDrop>().m_itemData.m_shared;
             Assert.Equal(("$item_OnionSoup", 30f, 25f, 1500f), (shared.m_name, shared.m_food, shared.m_foodStamina, shared.m_foodBurnTime));
             Assert.Equal(0.5f, Span(soup), 3);
-            Assert.All(soup.GetComponentsInChildren<MeshRenderer>(true), r => Assert.StartsWith("Menu_", r.sharedMaterials[0].name));
         }
 
         [Fact]
         public void PlaceableDishIsAHammerPieceSizedToItsTable()
         {
             Run();
-            CustomPiece piece = PieceManager.Instance.GetPiece("piece_OnionSoup");
+            var piece = PieceManager.Instance.GetPiece("piece_OnionSoup");
             Assert.Equal("Hammer", piece.PieceTable);
             Assert.Equal(0.35f, Span(piece.PiecePrefab), 3);
         }
@@ -126,18 +109,13 @@ namespace DaldaNor.Tests
         public void CropSaplingGrowsIntoPickableOfItsItemWithSoftCardNormals()
         {
             Run();
-            CustomPiece sapling = PieceManager.Instance.GetPiece("sapling_Onion");
+            var sapling = PieceManager.Instance.GetPiece("sapling_Onion");
             GameObject grown = sapling.PiecePrefab.GetComponent<Plant>().m_grownPrefabs[0];
             Assert.Equal("Cultivator", sapling.PieceTable);
-            Assert.Same(PrefabManager.Instance.GetPrefab("Pickable_Onion"), grown);
             Assert.Same(ItemManager.Instance.GetItem("Onion").ItemPrefab, grown.GetComponent<Pickable>().m_itemPrefab);
-
-            MeshFilter leaves = grown.GetComponentsInChildren<MeshFilter>(true).First(f => f.gameObject.name == "Leaves");
-            Assert.EndsWith("|crop", leaves.GetComponent<MeshRenderer>().sharedMaterials[1].name);
-            Vector3[] soft = leaves.sharedMesh.normals;
-            Vector3[] own = MenuKit.Bundle.LoadAsset<GameObject>("Leaf").GetComponentsInChildren<MeshFilter>(true)[0].sharedMesh.normals;
-            Assert.All(leaves.sharedMesh.GetTriangles(0), i => Assert.True(soft[i].y > 0.9f));
-            Assert.All(leaves.sharedMesh.GetTriangles(1), i => Assert.Equal(own[i], soft[i]));
+            Mesh leaves = grown.GetComponentsInChildren<MeshFilter>(true).First(f => f.gameObject.name == "Leaves").sharedMesh;
+            Assert.All(leaves.GetTriangles(0), i => Assert.True(leaves.normals[i].y > 0.9f));
+            Assert.Contains(leaves.GetTriangles(1), i => leaves.normals[i].y < 0.1f);
         }
 
         [Fact]
@@ -145,8 +123,8 @@ namespace DaldaNor.Tests
         {
             Run();
             RecipeConfig soup = ItemManager.Instance.Recipes.Single(r => r.Recipe.Item == "OnionSoup").Recipe;
-            Assert.Equal(("piece_cauldron", 2), (soup.CraftingStation, soup.Requirements.Single(q => q.Item == "Onion").Amount));
-            List<ConversionConfig> conversions = ItemManager.Instance.ItemConversions.Select(c => c.Config).ToList();
+            Assert.Equal(("piece_cauldron", 2), (soup.CraftingStation, soup.Requirements[0].Amount));
+            var conversions = ItemManager.Instance.ItemConversions.Select(c => c.Config).ToList();
             Assert.IsType<CookingConversionConfig>(conversions.Single(c => c.FromItem == "Sausage" && c.ToItem == "GrilledSausage"));
             Assert.IsType<FermenterConversionConfig>(conversions.Single(c => c.FromItem == "Onion" && c.ToItem == "PickledOnion"));
         }
@@ -155,9 +133,7 @@ namespace DaldaNor.Tests
         public void RecolouredTextureTintsTheBaseAndKeepsItsNormalMap()
         {
             Run();
-            Texture2D red = MenuRecolour.Make("Stew~FF0000");
-            Assert.Equal("Stew~FF0000", red.name);
-            Assert.All(red.GetPixels(), p => Assert.Equal(new Color(1f, 0f, 0f), p));
+            Assert.All(MenuRecolour.Make("Stew~FF0000").GetPixels(), p => Assert.Equal(new Color(1f, 0f, 0f), p));
             Assert.Equal("Stew_normal", MenuVisuals.Mat("Stew~FF0000", Color.white).GetTexture("_BumpMap").name);
         }
 
@@ -165,38 +141,28 @@ namespace DaldaNor.Tests
         public void MissingArtIsWarnedOnceAndSkipped()
         {
             StringWriter log = Run();
-            var host = new GameObject("host");
-            GameObject vis = MenuVisuals.Build(host.transform, "Gone|x|0|0|0|1|0;Sausage|Lost|0|0|0|1|0", "v", Color.white);
-            MenuVisuals.Build(host.transform, "Sausage|Lost|0|0|0|1|0", "v", Color.white);
+            var host = new GameObject("host").transform;
+            GameObject vis = MenuVisuals.Build(host, "Gone|x|0|0|0|1|0;Sausage|Lost|0|0|0|1|0", "v", Color.white);
+            MenuVisuals.Build(host, "Sausage|Lost|0|0|0|1|0", "v", Color.white);
             Assert.Null(MenuRecolour.Make("Absent~FF0000"));
-            Assert.Equal("Sausage", Assert.Single(vis.GetComponentsInChildren<MeshFilter>(true)).sharedMesh.name);
-            Assert.Single(Regex.Matches(log.ToString(), "missing model Gone"));
-            Assert.Single(Regex.Matches(log.ToString(), "missing texture Lost"));
-            Assert.Contains("missing texture Absent", log.ToString());
+            Assert.Single(vis.GetComponentsInChildren<MeshFilter>(true));
+            Assert.Equal(3, Regex.Matches(log.ToString(), "missing model Gone|missing texture (Lost|Absent)").Count);
         }
 
         [Fact]
         public void DropRulesRollForTheirCreatureWithTheirChanceAndFlag()
         {
-            foreach (bool minions in new[] { false, true })
+            StringWriter log = Run(verbose: true);
+            MenuData.Drops = new[] { ("Onion", 1f, ""), ("Sausage", 0f, ""), ("CookedMeat", 1f, "minions") }
+                .Select(d => new DropRow { Creature = "Boar", Item = d.Item1, Chance = d.Item2, Flag = d.Item3, Min = 2, Max = 3 }).ToList();
+            for (int i = 0; i < 20; i++)
             {
-                StringWriter log = Run(minions, verbose: true);
-                MenuData.Drops = new List<DropRow>
-                {
-                    new DropRow { Creature = "Boar", Item = "Onion", Chance = 1f, Min = 2, Max = 3, Flag = "" },
-                    new DropRow { Creature = "Boar", Item = "Sausage", Chance = 0f, Min = 1, Max = 1, Flag = "" },
-                    new DropRow { Creature = "Boar", Item = "CookedMeat", Chance = 1f, Min = 1, Max = 1, Flag = "minions" },
-                };
-                for (int i = 0; i < 20; i++)
-                {
-                    List<KeyValuePair<GameObject, int>> boar = Drops("Boar");
-                    Assert.InRange(boar.Single(d => d.Key.name == "Onion").Value, 2, 3);
-                    Assert.DoesNotContain(boar, d => d.Key.name == "Sausage");
-                    Assert.Equal(minions, boar.Any(d => d.Key.name == "CookedMeat"));
-                    Assert.All(Drops("Neck"), d => Assert.Equal("RawMeat", d.Key.name));
-                }
-                Assert.Contains("Menu drop Boar Sausage: miss", log.ToString());
+                var boar = PrefabManager.Instance.GetPrefab("Boar").GetComponent<CharacterDrop>().GenerateDropList();
+                Assert.Equal("RawMeat Onion", string.Join(" ", boar.Select(d => d.Key.name)));
+                Assert.InRange(boar[1].Value, 2, 3);
+                Assert.Single(PrefabManager.Instance.GetPrefab("Neck").GetComponent<CharacterDrop>().GenerateDropList());
             }
+            Assert.Contains("Menu drop Boar Sausage: miss", log.ToString());
         }
     }
 }

@@ -1,7 +1,6 @@
 /*
- * Creates the mod's crops: for each crop row a pickable cloned from Pickable_Carrot that yields
- * the crop's item, and a cultivator sapling cloned from sapling_carrot whose Plant grows into
- * that pickable. Both carry plant visuals built from the row's model specs.
+ * Creates the mod's crops: a pickable that yields the crop's item, and a cultivator sapling that
+ * grows into it, both with plant visuals.
  */
 namespace TorneLia
 {

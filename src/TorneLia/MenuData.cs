@@ -1,7 +1,6 @@
 /*
- * Loads the data tables embedded in the plugin DLL. Each table is a tab-separated file whose
- * header row names the row class's fields; cells are read with the invariant culture. Load
- * replaces every list and dictionary, so a second call starts from the tables again.
+ * Loads the tab-separated data tables embedded in the plugin DLL; each header row names the row
+ * class's fields, and cells are read with the invariant culture.
  */
 namespace TorneLia
 {
@@ -12,9 +11,6 @@ namespace TorneLia
     using System.Linq;
     using System.Reflection;
 
-    /// <summary>
-    /// The mod's tables: items, recipes, crops, creature drops, model textures and sizes.
-    /// </summary>
     internal static class MenuData
     {
         internal static List<ItemRow> Items;
@@ -22,7 +18,7 @@ namespace TorneLia
         internal static List<CropRow> Crops;
         internal static List<DropRow> Drops;
         /// <summary>
-        /// Model name, then child name, to the textures of that child's material slots.
+        /// Model, then child name, to the textures of the child's material slots.
         /// </summary>
         internal static Dictionary<string, Dictionary<string, string[]>> ModelTex;
         internal static Dictionary<string, ScaleRow> Scales;
@@ -34,13 +30,8 @@ namespace TorneLia
             Crops = Read<CropRow>("crops");
             Drops = Read<DropRow>("drops");
             Scales = Read<ScaleRow>("scales").ToDictionary(r => r.Id);
-            ModelTex = new Dictionary<string, Dictionary<string, string[]>>();
-            foreach (ModelTexRow r in Read<ModelTexRow>("modeltex"))
-            {
-                Dictionary<string, string[]> children;
-                if (!ModelTex.TryGetValue(r.Model, out children)) ModelTex[r.Model] = children = new Dictionary<string, string[]>();
-                children[r.Child] = r.Textures.Split(',');
-            }
+            ModelTex = Read<ModelTexRow>("modeltex").GroupBy(r => r.Model)
+                .ToDictionary(g => g.Key, g => g.ToDictionary(r => r.Child, r => r.Textures.Split(',')));
         }
 
         private static List<T> Read<T>(string table) where T : new()
@@ -62,10 +53,6 @@ namespace TorneLia
         }
     }
 
-    /// <summary>
-    /// An item cloned from the vanilla Base, with its food values and a model spec for
-    /// MenuVisuals.Build; Placeable items also become a building piece.
-    /// </summary>
     internal class ItemRow
     {
         public string Id, Base, Name, Desc, Model, Tint, Flag;
@@ -82,9 +69,6 @@ namespace TorneLia
         public int Amount, Level;
     }
 
-    /// <summary>
-    /// A crop whose sapling grows into a pickable yielding Amount of Item; planting costs one Seed.
-    /// </summary>
     internal class CropRow
     {
         public string Id, Name, Item, Seed, Sapling, Grown, Tint, Flag;
@@ -104,7 +88,7 @@ namespace TorneLia
     }
 
     /// <summary>
-    /// Longest side of an item's display on a table and as a dropped item.
+    /// Longest side of an item on a table and as a dropped item.
     /// </summary>
     internal class ScaleRow
     {

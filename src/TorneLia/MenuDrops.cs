@@ -1,7 +1,6 @@
 /*
- * Adds the drops table to the game's creature drops: after a creature named in the table
- * generates its drop list, each of its rows whose flag passes rolls once and, with the row's
- * chance, adds the row's item with an amount from Min to Max. Applied by the plugin's PatchAll.
+ * Adds the drops table to the game's creature drops: each row of the creature whose flag passes
+ * rolls once. Applied by the plugin's PatchAll.
  */
 namespace TorneLia
 {

@@ -1,9 +1,7 @@
 /*
  * Creates the mod's items, placeable dishes, recipes and station conversions from the data
- * tables. Items are cloned from their vanilla base, get their own tokens, food values and visual,
- * and are registered with Jotunn. A recipe row whose station turns one item into another (a
- * cooking station or fermenter) becomes an item conversion instead of a recipe. Rows whose flag
- * fails are skipped.
+ * tables; a recipe row at a cooking station or fermenter becomes an item conversion. Runs after
+ * MenuVisuals.Init.
  */
 namespace TorneLia
 {
@@ -13,9 +11,6 @@ namespace TorneLia
     using Jotunn.Managers;
     using UnityEngine;
 
-    /// <summary>
-    /// Registers items, placeables, recipes and conversions; runs after MenuVisuals.Init.
-    /// </summary>
     internal static class MenuItems
     {
         /// <summary>
@@ -44,8 +39,7 @@ namespace TorneLia
         }
 
         /// <summary>
-        /// Makes a hammer piece showing each placeable dish, costing the dish itself. Returns the
-        /// number of pieces.
+        /// Makes a hammer piece of each placeable dish; returns their number.
         /// </summary>
         public static int CreatePlaceables()
         {

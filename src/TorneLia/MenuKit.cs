@@ -1,7 +1,5 @@
 /*
- * Holds what the plugin hands the shared menu code at Awake: its log, the mod name used in log
- * lines and material names, the verbose switch, the rule that decides whether a row's flag
- * passes, and the loaded asset bundle.
+ * Holds what the plugin hands the shared menu code at Awake.
  */
 namespace TorneLia
 {
@@ -9,9 +7,6 @@ namespace TorneLia
     using BepInEx.Logging;
     using UnityEngine;
 
-    /// <summary>
-    /// Shared settings of the menu code, set once by the plugin.
-    /// </summary>
     internal static class MenuKit
     {
         internal static ManualLogSource Log;

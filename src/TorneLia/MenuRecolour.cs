@@ -7,9 +7,6 @@ namespace TorneLia
     using System.Linq;
     using UnityEngine;
 
-    /// <summary>
-    /// Tinted copies of bundle textures.
-    /// </summary>
     internal static class MenuRecolour
     {
         /// <summary>

@@ -1,6 +1,5 @@
 /*
- * Registers the texts behind the tokens that items, placeable pieces and crops use, taken from
- * the names and descriptions in the data tables.
+ * Registers the texts behind the tokens that items, placeable pieces and crops use.
  */
 namespace TorneLia
 {
