@@ -388,7 +388,7 @@ namespace TorneLia
             // size is used when table is set, and Drop otherwise.
             if (!MenuData.Scales.TryGetValue(id, out r)) return 1f;
             float k = FitTo(vis, table ? r.Table : r.Drop);
-            if (MenuKit.Verbose.Invoke())
+            if (MenuKit.Verbose())
                 MenuKit.Log.LogInfo(MenuKit.ModName + " size " + id + (table ? " (table)" : "")
                     + ": x" + k.ToString("0.00"));
             return k;
