@@ -165,15 +165,12 @@ namespace TorneLia
         public static Material Mat(string tex, Color tint, bool plant = false)
         {
             bool cutout = IsCardTex(tex);
-            // veg and cutout are always equal here, so every card material takes the cutout branch
-            // below.
-            bool veg = cutout;
             string key = tex + "|" + ColorUtility.ToHtmlStringRGB(tint)
-                + (veg ? "|veg" : plant ? "|crop" : "");
+                + (cutout ? "|veg" : plant ? "|crop" : "");
             Material m;
             if (Mats.TryGetValue(key, out m)) return m;
             // Card textures clone the vegetation donor and all others the solid donor.
-            m = new Material(veg ? _cardDonor : _solidDonor);
+            m = new Material(cutout ? _cardDonor : _solidDonor);
             m.name = MenuKit.ModName + "_" + key;
             Texture2D t = Tex(tex);
             if (t != null)
@@ -192,7 +189,7 @@ namespace TorneLia
             // Emission is zeroed to match the dropped emission map and keyword.
             if (m.HasProperty("_EmissionColor")) m.SetColor("_EmissionColor", Color.black);
 
-            if (!veg && m.HasProperty("_BumpMap"))
+            if (!cutout && m.HasProperty("_BumpMap"))
             {
                 // The base name before any "~" is used, so "b~x" looks up "b_normal" and
                 // recoloured variants share the base normal map. Only non-card materials whose
@@ -211,23 +208,20 @@ namespace TorneLia
             }
             if (m.HasProperty("_Metallic")) m.SetFloat("_Metallic", 0f);
             // Gloss is 0 for cards, 0.08 for crop plants and 0.15 for other solids.
-            if (m.HasProperty("_Glossiness")) m.SetFloat("_Glossiness", veg ? 0f : plant ? 0.08f : 0.15f);
+            if (m.HasProperty("_Glossiness")) m.SetFloat("_Glossiness", cutout ? 0f : plant ? 0.08f : 0.15f);
             if (m.HasProperty("_Smoothness")) m.SetFloat("_Smoothness", 0f);
-            if (veg)
+            if (cutout)
             {
                 // Culling off so both faces render, with two-sided normals off.
                 if (m.HasProperty("_Cull")) m.SetFloat("_Cull", 0f);
                 if (m.HasProperty("_CullMode")) m.SetFloat("_CullMode", (float)UnityEngine.Rendering.CullMode.Off);
                 if (m.HasProperty("_TwoSidedNormals")) m.SetFloat("_TwoSidedNormals", 0f);
                 m.DisableKeyword("_TWOSIDEDNORMALS_ON");
-                if (cutout)
-                {
-                    // Hard alpha cutout.
-                    if (m.HasProperty("_Cutoff")) m.SetFloat("_Cutoff", 0.45f);
-                    // Covers shaders that name the threshold _AlphaCutoff, using the same 0.45.
-                    if (m.HasProperty("_AlphaCutoff")) m.SetFloat("_AlphaCutoff", 0.45f);
-                    m.EnableKeyword("_ALPHATEST_ON");
-                }
+                // Hard alpha cutout.
+                if (m.HasProperty("_Cutoff")) m.SetFloat("_Cutoff", 0.45f);
+                // Covers shaders that name the threshold _AlphaCutoff, using the same 0.45.
+                if (m.HasProperty("_AlphaCutoff")) m.SetFloat("_AlphaCutoff", 0.45f);
+                m.EnableKeyword("_ALPHATEST_ON");
                 // Lets global illumination treat both faces of the card.
                 m.doubleSidedGI = true;
             }
