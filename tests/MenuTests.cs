@@ -1,5 +1,5 @@
 /*
- * Tests each job through the plugin as the example host starts it, then the error paths.
+ * Tests each feature through the plugin as the example host starts it, then the error paths.
  */
 namespace DaldaNor.Tests
 {
